@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using NS_KingModUtilities;
 using NS_WelsaTec;
 using RoR2;
@@ -21,8 +20,10 @@ public static class Program
             EquipmentDef def = EquipmentCatalog.GetEquipmentDef(i);
             Console.WriteLine("Equipment " + def.nameToken + ": icon " + def.pickupIconSprite.name + ", model " + def.pickupModelPrefab.name + ", cooldown " + def.cooldown + " s");
         }
-        foreach (ItemDef def in Enumerable.Range(0, MainPlugin.s_customItemManager.AccessRegisteredItems().GetCount()).Select(i => MainPlugin.s_customItemManager.AccessRegisteredItems().AccessElement(i).itemDef))
+        DynamicArray<RegisteredItem> items = MainPlugin.s_customItemManager.AccessRegisteredItems();
+        for (int i = 0; i < items.GetCount(); i++)
         {
+            ItemDef def = items.AccessElement(i).itemDef;
             Console.WriteLine("Item " + def.nameToken + ": icon " + def.pickupIconSprite.name + ", model " + def.pickupModelPrefab.name + ", tier " + def.itemTierDef.name);
         }
 

@@ -7,13 +7,13 @@ using Xunit;
 
 public class TrainingWeightTests
 {
-    private static ItemIndex s_weight => ItemCatalog.FindItemIndex("TrainingWeight");
+    private static ItemIndex WeightIndex => ItemCatalog.FindItemIndex("TrainingWeight");
 
     private static CharacterBody PlayerWithWeights(int count)
     {
         Host.StartRun();
         CharacterBody player = Host.SpawnPlayer();
-        player.inventory.GiveItem(s_weight, count);
+        player.inventory.GiveItem(WeightIndex, count);
         return player;
     }
 
@@ -49,7 +49,7 @@ public class TrainingWeightTests
     {
         Host.StartRun("bazaar");
         CharacterBody player = Host.SpawnPlayer();
-        player.inventory.GiveItem(s_weight, 1);
+        player.inventory.GiveItem(WeightIndex, 1);
         player.healthComponent.TakeDamage(new DamageInfo { damage = 1f });
         Host.Step(2.1f);
 
@@ -76,7 +76,7 @@ public class TrainingWeightTests
     {
         CharacterBody player = PlayerWithWeights(2);
         Host.Step(0.1f);
-        player.inventory.GiveItem(s_weight, -1);
+        player.inventory.GiveItem(WeightIndex, -1);
         Host.Step(0.1f);
 
         Assert.False(player.GetComponent<BonusStatHandler>().HasBonusStatBundle("TrainingWeightBonusDebuff1"));
@@ -84,9 +84,9 @@ public class TrainingWeightTests
 
         Host.StartRun("moon2");
         player = Host.SpawnPlayer();
-        player.inventory.GiveItem(s_weight, 2);
+        player.inventory.GiveItem(WeightIndex, 2);
         Host.Step(0.1f);
-        player.inventory.GiveItem(s_weight, -1);
+        player.inventory.GiveItem(WeightIndex, -1);
         Host.Step(0.1f);
 
         Assert.Contains("[1]", TrainingWeight.CreateItemComplexDescription());
@@ -106,7 +106,7 @@ public class TrainingWeightTests
     public void TheIconTooltipFollowsTheTraining()
     {
         CharacterBody player = PlayerWithWeights(1);
-        TooltipController tooltip = Host.HoverItemIcon(s_weight);
+        TooltipController tooltip = Host.HoverItemIcon(WeightIndex);
         ItemIcon icon = tooltip.owner.currentTooltipProvider.GetComponent<ItemIcon>();
         player.healthComponent.TakeDamage(new DamageInfo { damage = 1f });
         Host.Step(4.9f);
