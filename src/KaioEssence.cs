@@ -10,7 +10,7 @@ namespace NS_WelsaTec
 {
     public class KaioEssence
     {
-        private const float m_buffDuration = 10f;
+        private const float s_buffDuration = 10f;
         public const float s_buffScale = 0.85f;
         public static string s_buffName = CreateName() + "Buff";
 
@@ -70,7 +70,7 @@ namespace NS_WelsaTec
                 buffMoveSpeed +
                 "% Movement Speed",
                 "#E5C962") + " for " +
-                MainPlugin.ColorText(m_buffDuration.ToString("n0"), "#FFFFFF") + " Seconds.";
+                MainPlugin.ColorText(s_buffDuration.ToString("n0"), "#FFFFFF") + " Seconds.";
         }
 
         public static string CreateItemSimpleDescription()
@@ -79,7 +79,7 @@ namespace NS_WelsaTec
                 MainPlugin.ColorText(
                 "Damage, Attack Speed & Movement Speed",
                 "#E5C962") + " for " +
-                MainPlugin.ColorText(m_buffDuration.ToString("n0"), "#FFFFFF") + " Seconds.";
+                MainPlugin.ColorText(s_buffDuration.ToString("n0"), "#FFFFFF") + " Seconds.";
         }
 
         public static string CreateItemLore()
@@ -104,7 +104,7 @@ namespace NS_WelsaTec
                                 MainPlugin.PlaySoundEvent(self.gameObject, BaseSounds.aura_kaioken_start);
                             }
 
-                            BonusStatBundle buffBundle = new BonusStatBundle(KaioEssence.s_buffName, WelsaTecAssets.KaioEssence_Aura, m_buffDuration);
+                            BonusStatBundle buffBundle = new BonusStatBundle(KaioEssence.s_buffName, WelsaTecAssets.KaioEssence_Aura, s_buffDuration);
                             List<BonusStat> bonusList = kaio.GenerateBonusStateBundle().GetAllBonusStats();
                             for(int i = 0; i < bonusList.Count; i++)
                             {
