@@ -378,7 +378,7 @@ namespace NS_WelsaTec
             }
         }
 
-        #region LynxHandling
+        #region GolemHandling
         private static void ChargeLaser_FixedUpdate(On.EntityStates.GolemMonster.ChargeLaser.orig_FixedUpdate orig, EntityStates.GolemMonster.ChargeLaser self)
         {
             if (!TIMESTOP_ACTIVE)
@@ -396,7 +396,7 @@ namespace NS_WelsaTec
         }
         #endregion
 
-        #region ElectricWorm
+        #region TitanHandling
         private static void ChargeMegaLaser_FixedUpdate_Hook(On.EntityStates.TitanMonster.ChargeMegaLaser.orig_FixedUpdate orig, EntityStates.TitanMonster.ChargeMegaLaser self)
         {
             if (!TIMESTOP_ACTIVE)
@@ -471,7 +471,7 @@ namespace NS_WelsaTec
                 orig.Invoke(self);
             }
         }
-        #region MD
+        #region ClayBruiserHandling
         private static void MinigunFire_FixedUpdate_Hook(On.EntityStates.ClayBruiser.Weapon.MinigunFire.orig_FixedUpdate orig, EntityStates.ClayBruiser.Weapon.MinigunFire self)
         {
             if (!TIMESTOP_ACTIVE)
