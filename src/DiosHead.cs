@@ -123,7 +123,7 @@ namespace NS_WelsaTec
 
         public static string CreateItemSimpleDescription()
         {
-            return "Unleash Dio's Stand..." + ColorText("Stopping Time", "#03f4fc") + " for 9 Seconds.";
+            return "Unleash Dio's Stand..." + ColorText("Stopping Time", "#03f4fc") + " for " + TIMESTOP_DURATION.ToString("n0") + " Seconds.";
         }
 
         public static string CreateItemLore()
