@@ -185,7 +185,7 @@ namespace NS_WelsaTec
                 var searchRadius = float.MaxValue;
                 var layerMask = LayerIndex.entityPrecise;
 
-                TimeStopEnemies(Physics.OverlapSphere(startPos, searchRadius, layerMask.mask).ToArray(), characterBodyUsed, TIMESTOP_STARTED_TIME + ((TIMESTOP_STARTUP_DURATION + TIMESTOP_DURATION + TIMESTOP_STARTUP_DURATION) - 1.0f) - Time.time);
+                TimeStopEnemies(Physics.OverlapSphere(startPos, searchRadius, layerMask.mask), characterBodyUsed, TIMESTOP_STARTED_TIME + ((TIMESTOP_STARTUP_DURATION + TIMESTOP_DURATION + TIMESTOP_STARTUP_DURATION) - 1.0f) - Time.time);
             }
         }
 
@@ -597,7 +597,7 @@ namespace NS_WelsaTec
                 var searchRadius = float.MaxValue;
                 var layerMask = LayerIndex.entityPrecise;
 
-                TimeStopEnemies(Physics.OverlapSphere(startPos, searchRadius, layerMask.mask).ToArray(), characterBodyUsed, 0);
+                TimeStopEnemies(Physics.OverlapSphere(startPos, searchRadius, layerMask.mask), characterBodyUsed, 0);
             }
 
             OnTimeStop_PreEnd();
