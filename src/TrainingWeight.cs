@@ -244,8 +244,8 @@ namespace NS_WelsaTec
         }
 
         /// <summary>
-        /// Scan inventory for stale relic tooltips, clear their body text, and remove them
-        /// from the cached list. This keeps visible tooltips in sync when the relic leaves
+        /// Scan inventory for stale Training Weight tooltips, clear their body text, and remove them
+        /// from the cached list. This keeps visible tooltips in sync when the Training Weight leaves
         /// the inventory without requiring a manual hover refresh.
         /// </summary>
         public static void RefreshItemComplexDescription()
